@@ -60,6 +60,7 @@ public class ConstantObj : MonoBehaviour
 	public string m_secretKey = "SECRET_KEY_PLACEHOLDER";
 	public string m_secretKeyInGameNotifications = "NOTIFICATION_SECRET_KEY_PLACEHOLDER";
 	public string m_appDirRoot = "http://localhost/townbuilder.example/";
+	public string m_internetCheckURL = "http://www.google.com";
 	public string m_appScripts = "scripts/";
 	public string m_tmpDirRoot = "tmp/";
 	public string m_appLayouts = "layouts/";
@@ -377,7 +378,7 @@ public class ConstantObj : MonoBehaviour
 	private IEnumerator ProcessRefreshInternet()
 	{
 		// Check if conected for network connections
-		var www = new WWW("http://www.google.com");
+		var www = new WWW(m_internetCheckURL);
 			
 		yield return www;
 			
@@ -1165,7 +1166,7 @@ public class ConstantObj : MonoBehaviour
 	
 	public void SaveCurrentBuildToServer()
 	{
-		
+		UploadLayoutFile();
 	}
 	
 	public void LoadBuildFromFile(string a_filename)
@@ -2067,6 +2068,7 @@ public class ConstantObj : MonoBehaviour
 		}
 
 		SetCurrentBuild(a_build);
+		m_buildToUpload = a_build;
 		
 		StartCoroutine(ProcessDeleteLayoutOnline());		
 	}
@@ -2241,7 +2243,7 @@ public class ConstantObj : MonoBehaviour
 			print("URL: " + url);
 		}		
 		
-		WWWForm wwwForm = LayoutDataWWWForm("vote");		
+		WWWForm wwwForm = LayoutDataWWWForm("vote", a_layoutID: a_layoutID);		
 		
 		WWW www = new WWW(url, wwwForm);
 		
@@ -2309,7 +2311,7 @@ public class ConstantObj : MonoBehaviour
 	/// Builds the layout form.
 	/// </summary>
 	/// <returns>The layout form.</returns>
-	private WWWForm LayoutDataWWWForm(string a_status, string a_tmpFilename = "", string a_searchStr = "", string a_listingStatusStr = "", int a_listingLimit = 100)
+	private WWWForm LayoutDataWWWForm(string a_status, string a_tmpFilename = "", string a_searchStr = "", string a_listingStatusStr = "", int a_listingLimit = 100, int a_layoutID = 0)
 	{		
 		if(m_debug){
 			
@@ -2318,7 +2320,11 @@ public class ConstantObj : MonoBehaviour
 		
 		WWWForm wwwForm = new WWWForm();
 			
-		if(m_buildToUpload != null){
+		if(a_layoutID > 0){
+			
+			wwwForm.AddField("id", a_layoutID);
+			
+		} else if(m_buildToUpload != null){
 			
 			//database columns:
 			wwwForm.AddField("name", Regex.Replace(m_buildToUpload.GetName(), @"\s+", "_"));

@@ -917,6 +917,7 @@ public class PurchaseController : MonoBehaviour
     
     public void RestorePurchases()
     {
+        SetupPurchases();
     }
 
     // GOOGLE IAP

@@ -361,6 +361,10 @@ public class SoundManager : MonoBehaviour
 	
 	public void PauseMusic(bool a_pause)
 	{
+		if(a_pause)
+			m_backgroundMusicSource.Pause();
+		else
+			m_backgroundMusicSource.UnPause();
 	}	
 
 //Utility Methods

@@ -51,6 +51,7 @@ public class StatsController : MonoBehaviour
 		
         //FLURRY
 		FlurryAndroid.onStartSession(m_flurryKeyAndroid, m_initializeAds, m_enableTestAdsAndLogging);
+		m_flurryAndroidSessionExists = true;
 		
 		//MIXPANEL
 		if(m_mixpanelEnabled)
