@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class ObjectBase : MonoBehaviour 
+{
+	public int m_id;
+}

@@ -1,0 +1,32 @@
+// Stand-in for NGUI's UIEventListener: passes the OnPress/OnClick messages an object receives (as NGUI's
+// camera sends them: press down, click, press up) on to the delegates the game registers.
+using UnityEngine;
+
+public class UIEventListener : MonoBehaviour
+{
+    public delegate void VoidDelegate(GameObject go);
+    public delegate void BoolDelegate(GameObject go, bool state);
+
+    public VoidDelegate onClick;
+    public BoolDelegate onPress;
+
+    public static UIEventListener Get(GameObject go)
+    {
+        UIEventListener listener = go.GetComponent<UIEventListener>();
+        if (!listener)
+            listener = go.AddComponent<UIEventListener>();
+        return listener;
+    }
+
+    void OnClick()
+    {
+        if (onClick != null)
+            onClick(gameObject);
+    }
+
+    void OnPress(bool isPressed)
+    {
+        if (onPress != null)
+            onPress(gameObject, isPressed);
+    }
+}

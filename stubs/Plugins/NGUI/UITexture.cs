@@ -1,0 +1,7 @@
+// Stand-in for NGUI's UITexture: a widget showing a texture.
+using UnityEngine;
+
+public class UITexture : MonoBehaviour
+{
+    public Texture mainTexture;
+}
