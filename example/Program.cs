@@ -7,7 +7,7 @@ using System.Linq;
 using System.Threading;
 using UnityEngine;
 
-public static class Program
+public static class Host
 {
 	public static int Main(string[] a_args)
 	{
@@ -51,11 +51,8 @@ public static class Program
 				switch (parts[0])
 				{
 					case "click":
-						GameObject go = EngineHost.Find(argument);
-						if (go == null) { Console.WriteLine("no active object named " + argument); break; }
-						go.SendMessage("OnPress", true);
-						go.SendMessage("OnClick");
-						go.SendMessage("OnPress", false);
+						if (!Click(argument))
+							Console.WriteLine("no active object named " + argument);
 						break;
 					case "back": EngineHost.PressKey(KeyCode.Escape); break;
 					case "pause": EngineHost.Pause(true); break;
@@ -69,6 +66,18 @@ public static class Program
 			}
 		});
 		return 0;
+	}
+
+	// An NGUI click as its camera delivers it: press down, click, press up on the active object of that name.
+	public static bool Click(string a_name)
+	{
+		GameObject go = EngineHost.Find(a_name);
+		if (go == null)
+			return false;
+		go.SendMessage("OnPress", true);
+		go.SendMessage("OnClick");
+		go.SendMessage("OnPress", false);
+		return true;
 	}
 
 	// The screen: every active label's text, sprite's name and texture.
