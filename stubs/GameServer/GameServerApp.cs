@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using System.Text.Json;
@@ -147,7 +146,7 @@ public static class GameServerApp
 				+ ",\"ingame_url_forwarding\":" + Q(store.UrlForwardingShop ? "1" : "0")
 				+ ",\"disable_beta_builds\":" + Q(store.DisableBetaBuilds ? "1" : "0") + "}"));
 
-		app.MapGet(Root + "/nag.png", () => Results.File(BlankPng(64, 64), "image/png"));
+		app.MapGet(Root + "/nag.png", () => Results.File(Path.Combine(AppContext.BaseDirectory, "nag.png"), "image/png"));
 
 		app.MapGet(Root + "/layouts/{id:int}/{file}", (int id, string file, ServerStore store) =>
 		{
@@ -164,55 +163,4 @@ public static class GameServerApp
 	private static string Q(string a_value) => JsonSerializer.Serialize(a_value ?? string.Empty);
 
 	private static string Host(HttpRequest a_req) => a_req.Scheme + "://" + a_req.Host;
-
-	// A white RGB PNG of that size: signature, IHDR, zlib-compressed IDAT, IEND, each chunk with its CRC32.
-	private static byte[] BlankPng(int a_width, int a_height)
-	{
-		byte[] raw = new byte[(a_width * 3 + 1) * a_height];
-		for (int y = 0; y < a_height; y++)
-			Array.Fill(raw, (byte)255, y * (a_width * 3 + 1) + 1, a_width * 3); // filter byte 0, then white pixels
-		using MemoryStream idat = new MemoryStream();
-		using (ZLibStream z = new ZLibStream(idat, CompressionLevel.Optimal, true)) z.Write(raw, 0, raw.Length);
-
-		using MemoryStream png = new MemoryStream();
-		png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
-		byte[] ihdr = new byte[13];
-		WriteInt(ihdr, 0, a_width);
-		WriteInt(ihdr, 4, a_height);
-		ihdr[8] = 8; // bit depth
-		ihdr[9] = 2; // colour type RGB
-		Chunk(png, "IHDR", ihdr);
-		Chunk(png, "IDAT", idat.ToArray());
-		Chunk(png, "IEND", new byte[0]);
-		return png.ToArray();
-	}
-
-	private static void Chunk(Stream a_png, string a_type, byte[] a_data)
-	{
-		byte[] buffer = new byte[12 + a_data.Length];
-		WriteInt(buffer, 0, a_data.Length);
-		Encoding.ASCII.GetBytes(a_type, 0, 4, buffer, 4);
-		a_data.CopyTo(buffer, 8);
-		WriteInt(buffer, 8 + a_data.Length, (int)Crc32(buffer, 4, 4 + a_data.Length));
-		a_png.Write(buffer);
-	}
-
-	private static void WriteInt(byte[] a_buffer, int a_offset, int a_value)
-	{
-		a_buffer[a_offset] = (byte)(a_value >> 24);
-		a_buffer[a_offset + 1] = (byte)(a_value >> 16);
-		a_buffer[a_offset + 2] = (byte)(a_value >> 8);
-		a_buffer[a_offset + 3] = (byte)a_value;
-	}
-
-	private static uint Crc32(byte[] a_data, int a_offset, int a_count)
-	{
-		uint crc = 0xFFFFFFFF;
-		for (int i = a_offset; i < a_offset + a_count; i++)
-		{
-			crc ^= a_data[i];
-			for (int bit = 0; bit < 8; bit++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
-		}
-		return ~crc;
-	}
 }

@@ -55,7 +55,6 @@ namespace UnityEngine
         public static bool isDebugBuild { get { return true; } }
 
         public static void Log(object message) { EngineHost.Write(message == null ? "Null" : message.ToString()); }
-        public static void LogWarning(object message) { Log(message); }
         public static void LogError(object message) { Log(message); }
 
         internal static void LogException(Exception e)

@@ -14,10 +14,6 @@ namespace UnityEngine
         public Quaternion localRotation { get; set; } = Quaternion.identity;
         public Vector3 localScale { get; set; } = Vector3.one;
 
-        public int childCount { get { return m_children.Count; } }
-
-        public Transform GetChild(int a_index) { return m_children[a_index]; }
-
         // Keeps the world position, rotation and scale, as the engine does.
         public Transform parent
         {
