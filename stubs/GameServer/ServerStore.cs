@@ -78,8 +78,6 @@ public class ServerStore
 
 	// Temporary uploads (layout_upload.php), moved into a layout's folder by create/update
 
-	public IReadOnlyList<string> TempUploads { get { lock (m_lock) return m_tempUploads.OrderBy(n => n).ToList(); } }
-
 	public string SaveTempUpload(string a_name, byte[] a_bytes)
 	{
 		string name = Path.GetFileName(a_name ?? string.Empty);
@@ -191,10 +189,5 @@ public class ServerStore
 			}
 			return result;
 		}
-	}
-
-	public bool HasHadMessage(string a_userId, int a_messageId)
-	{
-		lock (m_lock) return m_delivered.TryGetValue(a_messageId, out HashSet<string> users) && users.Contains(a_userId ?? string.Empty);
 	}
 }

@@ -13,8 +13,6 @@ namespace UnityEngine
 
         public int layer { get; set; }
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string a_name)
         {
             name = a_name;

@@ -7,18 +7,13 @@ namespace UnityEngine
     public enum DeviceType
     {
         Unknown,
-        Handheld,
-        Console,
-        Desktop
+        Handheld
     }
 
     public enum KeyCode
     {
         None = 0,
-        Backspace = 8,
-        Return = 13,
-        Escape = 27,
-        Space = 32
+        Escape = 27
     }
 
     public static class SystemInfo
