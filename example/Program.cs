@@ -15,8 +15,20 @@ public static class Host
 		string check = "http://127.0.0.1:5080/";
 		string scene = ConstantObj.SplashSceneName;
 		string data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "townbuilder");
-		for (int i = 0; i + 1 < a_args.Length; i += 2)
+		bool beta = false;
+		for (int i = 0; i < a_args.Length; i += 2)
 		{
+			if (a_args[i] == "--beta")
+			{
+				beta = true;
+				i--;
+				continue;
+			}
+			if (i + 1 == a_args.Length)
+			{
+				Console.Error.WriteLine("no value for " + a_args[i]);
+				return 2;
+			}
 			switch (a_args[i])
 			{
 				case "--server": server = a_args[i + 1]; break;
@@ -29,7 +41,7 @@ public static class Host
 
 		EngineHost.LogWritten += Console.WriteLine;
 		EngineHost.Reset(data);
-		Scenes.Register(server, check);
+		Scenes.Register(server, check, beta);
 
 		BlockingCollection<string> commands = new BlockingCollection<string>();
 		new Thread(() =>

@@ -6,11 +6,14 @@ public static class Scenes
 {
 	public static string ServerRoot = "http://127.0.0.1:5080/townbuilder.example/";
 	public static string CheckURL = "http://127.0.0.1:5080/";
+	public static bool BetaBuild;
 
-	public static void Register(string a_serverRoot, string a_checkURL)
+	// a_betaBuild: the started build is a beta build, which the server can switch off.
+	public static void Register(string a_serverRoot, string a_checkURL, bool a_betaBuild = false)
 	{
 		ServerRoot = a_serverRoot;
 		CheckURL = a_checkURL;
+		BetaBuild = a_betaBuild;
 		EngineHost.RegisterScene(ConstantObj.SplashSceneName, BuildSplash);
 		EngineHost.RegisterScene(ConstantObj.MenuSceneName, BuildMenu);
 		EngineHost.RegisterScene(ConstantObj.LoadingSceneName, BuildLoading);
@@ -60,6 +63,7 @@ public static class Scenes
 		ConstantObj constant = Add<ConstantObj>("ConstantObj");
 		constant.m_appDirRoot = ServerRoot;
 		constant.m_internetCheckURL = CheckURL;
+		constant.m_isBetaBuild = BetaBuild;
 		constant.m_refeshInGameNotificaitonCheckDelaySecs = 5;
 		Activate(constant);
 
@@ -73,6 +77,7 @@ public static class Scenes
 		sound.m_sFXTrackPlace = Clip("track_place");
 		sound.m_sFXUnlock = Clip("unlock");
 		sound.m_mainMenuMusic = Clip("main_menu_music");
+		sound.m_inGameBuildingMusic = Clip("in_game_building_music");
 		Activate(sound);
 
 		Activate(Add<PurchaseController>("PurchaseController"));
@@ -101,11 +106,12 @@ public static class Scenes
 		notification.m_slideToPosition = new Vector3(0f, 300f, 0f);
 		notification.m_label = Label("NotificationLabel", go);
 		notification.m_spriteBackground = Activate(Add<UISprite>("NotificationBackground", go));
-		notification.m_btnUpgradeClose = Button("BtnUpgradeClose", go);
+		// Hidden until a message shows them.
+		notification.m_btnUpgradeClose = Add<UIButton>("BtnUpgradeClose", go);
 		notification.m_btnUpgrade = Button("BtnUpgrade", go);
 		notification.m_btnUpgradeMoreTries = Button("BtnUpgradeMoreTries", go);
 		notification.m_btnUpgradeTry = Button("BtnUpgradeTry", go);
-		notification.m_btnUpgradeBuild = Button("BtnUpgradeBuild", go);
+		notification.m_btnUpgradeBuild = Add<UIButton>("BtnUpgradeBuild", go);
 		notification.m_labelUpgradeCoinAmount = Label("LabelUpgradeCoinAmount", go);
 		notification.m_labelUpgradeTryCoinAmount = Label("LabelUpgradeTryCoinAmount", go);
 		notification.m_labelUpgradeTry = Label("LabelUpgradeTry", go);

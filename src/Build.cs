@@ -18,16 +18,11 @@ public class Build
 	private int m_votes = 0;
 	private float m_version = 0;
 
-	public Build(int a_id, string a_name, BuildStatus a_status)
+	public Build(int a_id, string a_name, BuildStatus a_status, int a_onlineID, string a_ownerID, string a_fileLocation, int a_votes, float a_version)
 	{
 		m_id = a_id;
 		m_name = a_name;
 		m_status = a_status;
-	}
-
-	public Build(int a_id, string a_name, BuildStatus a_status, int a_onlineID, string a_ownerID, string a_fileLocation, int a_votes, float a_version)
-		: this(a_id, a_name, a_status)
-	{
 		m_onlineID = a_onlineID;
 		m_ownerID = a_ownerID;
 		m_fileLocation = a_fileLocation;

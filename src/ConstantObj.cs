@@ -322,7 +322,7 @@ public class ConstantObj : MonoBehaviour
 			foreach (FileInfo f in info) {
 				
 				int tempNum = 0;
-				if(int.TryParse(f.Name.Substring(0,1), out tempNum)){
+				if(int.TryParse(Path.GetFileNameWithoutExtension(f.Name), out tempNum)){
 					
 					f.Delete();	
 				}				
@@ -1141,9 +1141,9 @@ public class ConstantObj : MonoBehaviour
 		return GetUserID() + m_screenshotFileExt;
 	}
 
-	public void DeleteCurrentBuildSaveFile()
+	public void DeleteCurrentBuildSaveFile(bool a_isOnline = false)
 	{
-		string path = Application.persistentDataPath + "/" + m_buildFolder + "/" + GetCurrentBuildFilename();
+		string path = Application.persistentDataPath + "/" + m_buildFolder + "/" + GetCurrentBuildFilename(a_isOnline);
 		if(File.Exists(path)){
 			
 			File.Delete(path);
@@ -1152,7 +1152,7 @@ public class ConstantObj : MonoBehaviour
 	
 	public void SaveCurrentBuild(bool a_isLocal)
 	{
-		DeleteCurrentBuildSaveFile();
+		DeleteCurrentBuildSaveFile(!a_isLocal);
 
 		// Save current level
 		LevelSerializer.SerializeLevelToFile(m_buildFolder + "/" + GetCurrentBuildFilename(!a_isLocal));			
@@ -1192,7 +1192,7 @@ public class ConstantObj : MonoBehaviour
 
 	public void RestartCurrentBuild()
 	{
-		DeleteCurrentBuildSaveFile();
+		DeleteCurrentBuildSaveFile(!m_currentBuild.IsLocal());
 		
 		LoadCurrentBuild(true, true);	
 	}

@@ -42,6 +42,11 @@ public class GameController : MonoBehaviour
 		}
 
 		UpdateCurrency();
+
+		if (SoundManager.Instance)
+		{
+			SoundManager.Instance.PlayBackgroundMusic(SoundManager.Instance.m_inGameBuildingMusic, true);
+		}
 	}
 
 	public InputStatus GetCurrentInputStatus() 

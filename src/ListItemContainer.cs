@@ -6,11 +6,6 @@ public class ListItemContainer : MonoBehaviour
 
 	public ListItemObject GetListItem(int a_index) 
 	{
-		if (a_index < 0 || a_index >= m_listItems.Length) 
-		{
-			return null;
-		}
-
 		return m_listItems[a_index];
 	}
 

@@ -36,6 +36,11 @@ public class MainMenu : MonoBehaviour
 
 		UpdateCurrency();
 
+		if (SoundManager.Instance)
+		{
+			SoundManager.Instance.PlayBackgroundMusic(SoundManager.Instance.m_mainMenuMusic, true);
+		}
+
 		if (UINagScreen.Instance)
 		{
 			// The nag screen decides itself whether it appears.

@@ -189,9 +189,9 @@ public class Notification : MonoBehaviour
             }
             else if (a_showUpgradeBtn)
             {
-                // The upgrade offer appears at most once per instance. Later requests are dropped
-                // and m_showing is reset so other messages still show.
-                if (m_hasShownUpgrade)
+                // The upgrade offer appears at most once per instance. Later new requests are
+                // dropped and m_showing is reset so other messages still show.
+                if (m_hasShownUpgrade && a_persistant)
                 {
                     m_showing = false;
                     return;
@@ -306,9 +306,8 @@ public class Notification : MonoBehaviour
             else
                 iTween.MoveTo(gameObject, iTween.Hash("name", gameObject.name, "position", m_slideToPosition, "islocal", true, "time", m_slideSpeed, "looptype", iTween.LoopType.none, "easetype", iTween.EaseType.easeOutSine));
 
-            // Removes the queued entry that ProcessNotifications just re-sent. On a direct call
-            // this also drops the oldest queued message.
-            if (m_notifications.Count > 0)
+            // Removes the queued entry that ProcessNotifications just re-sent.
+            if (!a_persistant && m_notifications.Count > 0)
                 m_notifications.RemoveAt(0);
         }
         else

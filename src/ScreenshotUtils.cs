@@ -43,8 +43,7 @@ public class ScreenshotUtils : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Writes the camera's view into the current build's screenshot file; the stand-in engine
-	/// renders nothing, so the image is blank.
+	/// Writes the camera's view into the current build's screenshot file.
 	/// </summary>
 	public void TakeScreenshot(Camera a_camera)
 	{

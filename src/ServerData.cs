@@ -53,10 +53,7 @@ public class ServerData : MonoBehaviour
 	/// </summary>
 	private IEnumerator ProcessGetServerData()
 	{
-		WWWForm wwwForm = new WWWForm();
-		wwwForm.AddField("status", "get");
-
-		WWW www = new WWW(ConstantObj.Instance.m_appScripts + "server_data.php", wwwForm);
+		WWW www = new WWW(ConstantObj.Instance.m_appScripts + "server_data.php");
 
 		yield return www;
 

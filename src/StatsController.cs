@@ -173,6 +173,9 @@ public class StatsController : MonoBehaviour
 
     void OnDestroy()
     {
+        if(Instance != this)
+            return;
+
         LogEventTimedEnd("App Started");
     }
 	

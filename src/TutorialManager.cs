@@ -11,5 +11,10 @@ public class TutorialManager : MonoBehaviour
 		{
 			m_tutorial.StartTutorial();
 		}
+		else if (ConstantObj.Instance)
+		{
+			// A completed tutorial is not shown again.
+			Destroy(m_tutorial.gameObject);
+		}
 	}
 }

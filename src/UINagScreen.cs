@@ -117,10 +117,6 @@ public class UINagScreen : PanelBase
 				}
 				return;
 			}
-		
-			// The view is recorded before the connectivity check, so a call while offline still
-			// uses up the single showing.
-			ServerData.Instance.AndroidNagScreenViewed();
 		}
 		
 		if(ConstantObj.Instance)
@@ -129,6 +125,11 @@ public class UINagScreen : PanelBase
 			{
 				return;
 			}
+		}
+		
+		if(ServerData.Instance)
+		{
+			ServerData.Instance.AndroidNagScreenViewed();
 		}
 		
 		// Blocks a second coroutine while one is waiting; cleared only after base.Show runs.

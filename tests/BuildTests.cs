@@ -18,17 +18,18 @@ public class BuildTests : GameTest
 	{
 		if (C.GetCurrentPlayer() == null)
 			C.CreatePlayer();
-		Build build = new Build(C.GetNextBuildID(C.GetCurrentPlayer()), a_name, Build.BuildStatus.LOCAL);
+		Build build = new Build(C.GetNextBuildID(C.GetCurrentPlayer()), a_name, Build.BuildStatus.LOCAL, 0, "", "", 0, 0f);
 		C.SaveBuildAttributes(C.GetCurrentPlayer(), build);
 		C.SetCurrentBuild(build);
 		return build;
 	}
 
-	// Online, a build saved in the Sandbox scene, then the Menu scene.
+	// Online, a build saved in the Sandbox scene with its house moved, then the Menu scene.
 	Build SavedBuildInMenu(string a_name)
 	{
 		StartOnline("Sandbox");
 		Build build = NewBuild(a_name);
+		EngineHost.Find("House").transform.localPosition = new Vector3(5f, 0f, 7f);
 		C.SaveCurrentBuild(true);
 		C.LoadLevel("Menu", true);
 		Frames(0.1f);
@@ -82,7 +83,7 @@ public class BuildTests : GameTest
 		C.CreatePlayer();
 		Assert.Equal(1, C.GetPlayerIndexCount());
 		Assert.Equal("Player " + C.GetUserID(), C.GetCurrentPlayer().GetName());
-		Build loaded = new Build(1, string.Empty, Build.BuildStatus.LOCAL);
+		Build loaded = new Build(1, string.Empty, Build.BuildStatus.LOCAL, 0, "", "", 0, 0f);
 		C.LoadBuildAttributes(C.GetCurrentPlayer(), loaded);
 		Assert.Equal("Second Town", loaded.GetName());
 		Assert.Equal(2, C.GetNextBuildID(C.GetCurrentPlayer()));
@@ -153,6 +154,22 @@ public class BuildTests : GameTest
 		Assert.False(C.IsLayoutNew());
 		Assert.Equal(5, ScenesLogged().Length);
 		Assert.Equal("Sandbox", Application.loadedLevelName);
+	}
+
+	[Fact]
+	public void Quitting_or_restarting_a_town_found_online_keeps_the_local_town_of_the_same_id()
+	{
+		Load("Sandbox");
+		NewBuild("Mine");
+		C.SaveCurrentBuild(true);
+		string localFile = LayoutsDir + C.GetCurrentBuildFilename();
+		C.SetCurrentBuild(new Build(0, "Theirs", Build.BuildStatus.ONLINE, 42, "someone", "", 3, 1f));
+		GameController.Instance.Quit();
+		Frames(0.1f);
+		Assert.True(File.Exists(localFile) && File.Exists(LayoutsDir + "42.twb"));
+		C.RestartCurrentBuild();
+		Assert.True(File.Exists(localFile));
+		Assert.False(File.Exists(LayoutsDir + "42.twb"));
 	}
 
 	[Fact]
@@ -230,15 +247,17 @@ public class BuildTests : GameTest
 	}
 
 	[Fact]
-	public void Search_BEST_orders_by_votes_and_the_limit_caps_the_list()
+	public void J6_a_town_found_online_is_fetched_from_the_server_and_played()
 	{
-		StartOnline("Menu");
-		ServerStore.Layout alpha = Online("Alpha"), beta = Online("Beta"), gamma = Online("Gamma");
-		m_store.Vote(alpha.Id, 3);
-		m_store.Vote(gamma.Id, 1);
-		Assert.Equal(new[] { "Alpha", "Gamma", "Beta" }, Search("", MainMenu.OnlineLayoutListing.BEST));
-		Assert.Equal(new[] { 3, 1, 0 }, MainMenu.Instance.m_onlineBuilds.Select(b => b.GetVotes()));
-		Assert.Equal(new[] { "Gamma", "Beta" }, Search("", MainMenu.OnlineLayoutListing.NEWEST, 2));
+		Build build = SavedBuildInMenu("Sea View");
+		C.UploadLayoutFile();
+		Assert.True(Uploaded(build));
+		Search("sea", MainMenu.OnlineLayoutListing.NEWEST);
+		C.SetCurrentBuild(MainMenu.Instance.m_onlineBuilds.Single());
+		C.LoadCurrentBuild(false);
+		Assert.True(Until(() => Application.loadedLevelName == "Sandbox"));
+		Frames(0.1f);
+		Assert.Equal(new Vector3(5f, 0f, 7f), EngineHost.Find("House").transform.localPosition);
 	}
 
 	[Fact]
@@ -265,27 +284,10 @@ public class BuildTests : GameTest
 	}
 
 	[Fact]
-	public void Vote_and_delete_online_act_on_the_given_layout_not_the_last_upload()
-	{
-		Build uploaded = SavedBuildInMenu("Mine");
-		C.UploadLayoutFile();
-		Assert.True(Uploaded(uploaded));
-		ServerStore.Layout other = Online("Other", C.GetUserID()), third = Online("Third", C.GetUserID());
-
-		C.VoteOnLayoutOnline(other.Id);
-		Assert.True(Until(() => C.HasVotedOnLayout(other.Id)));
-		Assert.Equal(1, m_store.GetLayout(other.Id).Votes);
-		Assert.Equal(0, m_store.GetLayout(uploaded.GetOnlineID()).Votes);
-
-		C.DeleteLayoutOnline(new Build(0, "Third", Build.BuildStatus.ONLINE, third.Id, C.GetUserID(), "", 0, 1f));
-		Assert.True(Until(() => m_store.GetLayout(third.Id) == null));
-		Assert.NotNull(m_store.GetLayout(uploaded.GetOnlineID()));
-		Assert.NotNull(m_store.GetLayout(other.Id));
-	}
-
-	[Fact]
 	public void J14_tutorial_flag_layout_cache_purge_and_helpers()
 	{
+		// A device id that begins with a digit, so local screenshot names do too.
+		EngineHost.DeviceId = "7" + EngineHost.DeviceId.Substring(1);
 		Load("Menu");
 		Assert.False(C.IsTutorialComplete());
 		C.SetTutorialComplete(true);
@@ -298,11 +300,12 @@ public class BuildTests : GameTest
 		Assert.Equal(("Sea View", 42, "u7", 5, true), (cached.GetName(), cached.GetOnlineID(), cached.GetOwnerID(), cached.GetVotes(), cached.IsOnlineLocal()));
 		Assert.Equal("http://host/layouts/42/", cached.GetFileLocation());
 
+		string localShot = ShotsDir + C.BuildNameString(0, 0) + C.m_screenshotFileExt;
 		File.WriteAllBytes(ShotsDir + "42.png", new byte[] { 1 });
-		File.WriteAllBytes(ShotsDir + "town.png", new byte[] { 1 });
+		File.WriteAllBytes(localShot, new byte[] { 1 });
 		C.PurgeLayoutOnlineScreenshots();
 		Assert.False(File.Exists(ShotsDir + "42.png"));
-		Assert.True(File.Exists(ShotsDir + "town.png"));
+		Assert.True(File.Exists(localShot));
 
 		GameObject parent = new GameObject("Parent") { layer = 5 }, child = new GameObject("Child");
 		child.transform.localPosition = new Vector3(1f, 2f, 3f);

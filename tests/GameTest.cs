@@ -36,9 +36,9 @@ public abstract class GameTest : IDisposable
 	}
 
 	// Registers the host's scenes against the server (or the offline address) and loads one.
-	protected void Load(string a_scene)
+	protected void Load(string a_scene, bool a_betaBuild = false)
 	{
-		Scenes.Register(m_root + "townbuilder.example/", m_root);
+		Scenes.Register(m_root + "townbuilder.example/", m_root, a_betaBuild);
 		EngineHost.LoadScene(a_scene);
 	}
 

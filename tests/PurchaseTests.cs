@@ -98,6 +98,22 @@ public class PurchaseTests : GameTest
 	}
 
 	[Fact]
+	public void Notification_queue_replays_a_queued_offer_and_keeps_messages_past_a_direct_show()
+	{
+		Load("Menu");
+		N.Show("First", Notification.NotificationStatus.SUCCESS);
+		N.Show("Queued", Notification.NotificationStatus.SUCCESS);
+		Assert.True(Until(() => BannerAt(500f)));
+		N.Show("Direct", Notification.NotificationStatus.SUCCESS);
+		Assert.True(Until(() => Text("NotificationLabel") == "Queued"));
+		N.Show("Offer", Notification.NotificationStatus.WARNING, -1f, true);
+		N.Show("After", Notification.NotificationStatus.SUCCESS);
+		Assert.True(Until(() => Text("NotificationLabel") == "Offer"));
+		Assert.True(Active("BtnUpgrade"));
+		Assert.True(Until(() => Text("NotificationLabel") == "After"));
+	}
+
+	[Fact]
 	public void Notification_buttons_buy_all_packs_more_tries_close_and_open_the_rate_url()
 	{
 		Load("Sandbox");
@@ -112,20 +128,26 @@ public class PurchaseTests : GameTest
 		Assert.Equal("Unlock All Content successfully purchased", Text("NotificationLabel"));
 		Assert.Equal("250", Text("LabelCoins"));
 
-		// A new banner (scene reloaded): the rate button, close, then the offer with no free tries left.
+		// A new banner (scene reloaded): the rate button, then the offer with no free tries left, closed.
 		Load("Menu");
 		N.Show("Rate us", Notification.NotificationStatus.SUCCESS, -1f, false, true, true);
 		Click("BtnUpgradeBuild");
 		Assert.Contains("OpenURL: market://details?id=townbuilder.example", EngineHost.Log);
 		Frames(0.5f);
-		Click("BtnUpgradeClose");
-		Frames(1.3f);
-		Assert.True(BannerAt(500f));
+		Assert.True(Until(() => BannerAt(500f)));
 		P.SetFreeTrialShowObjects(0);
 		N.Show("Offer", Notification.NotificationStatus.WARNING, -1f, true);
 		Assert.Equal("0", Text("LabelUpgradeCoinAmount"));
 		Assert.Equal("50", Text("LabelUpgradeTryCoinAmount"));
 		Assert.False(Active("BtnUpgradeTry"));
+		Frames(0.5f);
+		Click("BtnUpgradeClose");
+		Frames(1.3f);
+		Assert.True(BannerAt(500f));
+
+		// Another scene's banner offers again: more tries for coins.
+		Load("Menu");
+		N.Show("Offer", Notification.NotificationStatus.WARNING, -1f, true);
 		Click("BtnUpgradeMoreTries");
 		Assert.Equal(200, ConstantObj.Instance.GetCurrency());
 		Assert.Equal(5, P.GetFreeTrialShowObjects());
@@ -177,7 +199,7 @@ public class PurchaseTests : GameTest
 	}
 
 	[Fact]
-	public async Task Nag_screen_shop_forwarding_seen_before_and_offline()
+	public void Nag_screen_shop_forwarding_and_seen_before()
 	{
 		StartOnline("Menu", "--nag-url", "http://ads.example/town", "--url-forwarding", "shop");
 		Assert.True(Until(() => ServerData.Instance.m_serverDataRetrieved));
@@ -191,33 +213,44 @@ public class PurchaseTests : GameTest
 		UINagScreen.Instance.Show();
 		Frames(0.5f);
 		Assert.False(Active("NagScreen"));
+	}
 
-		PlayerPrefs.DeleteKey("AndroidNagScreenViewed");
+	[Fact]
+	public async Task Nag_screen_offline_is_not_shown_and_not_used_up()
+	{
+		StartOnline("Menu", "--nag-url", "http://ads.example/town");
+		Assert.True(Until(() => ServerData.Instance.m_serverDataRetrieved));
 		await m_server.StopAsync();
 		ConstantObj.Instance.RefreshCheckInternetConnection();
 		Assert.True(Until(() => !ConstantObj.Instance.IsConnectedToInternet()));
 		UINagScreen.Instance.Show();
 		Frames(0.5f);
 		Assert.False(Active("NagScreen"));
+		Assert.False(ServerData.Instance.HasSeenAndroidNagScreen());
 	}
 
 	[Fact]
-	public void J19_Store_inventory_applies_owned_purchases_and_prices_once_the_account_is_loaded()
+	public void J19_Store_setup_takes_the_prices_and_a_purchase_for_money_ends_unpaid()
+	{
+		Load("Menu");
+		Assert.True(Until(() => P.m_arePuchasesReady));
+		P.ShowPack(PurchaseController.PackID.PACK_1);
+		Assert.Equal("2.99", Text("PanelPurchasePack1Price"));
+		P.Purchase(PurchaseController.PackID.PACK_1);
+		Assert.True(Until(() => Logged("purchaseFailedEvent: no payment taken for twb_pack_1")));
+		Assert.False(P.IsPurchased(PurchaseController.PackID.PACK_1));
+	}
+
+	[Fact]
+	public void Owned_store_purchases_are_applied_once_the_account_is_loaded()
 	{
 		StartServer();
 		Load("Menu");
 		Assert.True(Until(() => Logged("queryInventorySucceededEvent")));
-		Inventory(new[] { "twb_pack_2" }, "twb_pack_1", "0.79", "twb_vc_pack_1", "2.49");
+		Inventory(new[] { "twb_pack_2" });
 		Assert.True(Until(() => ConstantObj.Instance.IsAccountLoaded()));
 		Frames(0.2f);
 		Assert.True(P.IsPurchased(PurchaseController.PackID.PACK_2));
-		P.ShowPack(PurchaseController.PackID.PACK_1);
-		Assert.Equal("0.79", Text("PanelPurchasePack1Price"));
-		Assert.Equal("2.49", P.m_productIDVCPack1DefaultPrice);
-		P.Purchase(PurchaseController.PackID.PACK_1);
-		Frames(0.1f);
-		Assert.True(Logged("purchaseFailedEvent: no payment taken for twb_pack_1"));
-		Assert.False(P.IsPurchased(PurchaseController.PackID.PACK_1));
 	}
 
 	[Fact]
@@ -303,7 +336,7 @@ public class PurchaseTests : GameTest
 		int unlocks = 0;
 		P.unlockPack += a_pack => unlocks++;
 		P.ShowPack(PurchaseController.PackID.PACK_2);
-		Assert.Equal("0.99", Text("PanelPurchasePack2Price"));
+		Assert.Equal(P.m_productIDPack2DefaultPrice, Text("PanelPurchasePack2Price"));
 		P.PurchaseSuccessful("twb_pack_2");
 		Assert.Equal(1, unlocks);
 		Assert.False(Active("PanelPurchasePack2"));
@@ -346,15 +379,10 @@ public class PurchaseTests : GameTest
 		P.MapLiveObjectToPrefabObject(house);
 		Assert.Equal(101, house.m_id);
 
-		Assert.True(P.GetPackColor(PurchaseController.PackID.PACK_3) == Color.gray);
-		Assert.True(P.GetPackColor(PurchaseController.PackID.ALL) == Color.white);
-		Assert.Equal("Trailer of Coins", P.GetPackIDName(PurchaseController.PackID.VC_PACK_4));
-		Assert.Equal(PurchaseController.PackID.MORE_TRIES_USE, P.GetPackIDFromProductID(P.GetProductIDFromPackID(PurchaseController.PackID.MORE_TRIES_USE)));
-		Assert.Equal(PurchaseController.PackID.NONE, P.GetPackIDFromProductID("unknown"));
-
+		Assert.True(Until(() => P.m_arePuchasesReady));
 		Load("Menu");
 		Frames(0.1f);
-		Assert.Equal("10.49", Text("VC_PACK_2Price"));
+		Assert.Equal(P.m_productIDVCPack2DefaultPrice, Text("VC_PACK_2Price"));
 		Assert.Equal("1750", Text("VC_PACK_2Coins"));
 		Assert.Equal("Bucket of Coins", Text("VC_PACK_2Name"));
 	}

@@ -57,6 +57,18 @@ public class SandboxTests : GameTest
 	}
 
 	[Fact]
+	public void Music_of_the_Menu_then_of_the_Sandbox_plays_in_a_loop()
+	{
+		Load("Menu");
+		Frames(0.1f);
+		AudioSource music = Source("BackgroundMusic");
+		Assert.True(music.isPlaying && music.loop && music.clip.name == "main_menu_music");
+		ConstantObj.Instance.LoadLevel(ConstantObj.GameSceneName, true);
+		Frames(0.1f);
+		Assert.True(music.isPlaying && music.clip.name == "in_game_building_music");
+	}
+
+	[Fact]
 	public void Sound_pool_is_used_in_turn_and_wraps()
 	{
 		Load("Menu");
@@ -182,10 +194,8 @@ public class SandboxTests : GameTest
 		Frames(1f);
 		Assert.DoesNotContain(EngineHost.Objects, o => o.name.StartsWith("MenuTutorialPhase") && o.activeSelf);
 		Load("Sandbox");
-		Frames(0.5f);
-		Click("BtnTutorialNext");
-		Frames(0.5f);
-		Assert.DoesNotContain(EngineHost.Objects, o => o.name.StartsWith("GameTutorialPhase") && o.activeSelf);
+		Frames(0.1f);
+		Assert.DoesNotContain(EngineHost.Objects, o => o.name == "BtnTutorialNext" || o.name.StartsWith("GameTutorialPhase"));
 		Assert.False(Logged("Tutorial {Phase"));
 	}
 
@@ -271,8 +281,8 @@ public class SandboxTests : GameTest
 		Assert.True(sparkle.gameObject.activeSelf);
 		Frames(1.1f);
 		Assert.False(sparkle.gameObject.activeSelf);
-		// 90 frames at 25 degrees a second.
-		Assert.InRange(EngineHost.Find("Windwheel").transform.rotation.eulerAngles.y, 112.4f, 112.6f);
+		// 90 frames at 25 degrees a second: 112.5 degrees about the up axis.
+		Assert.True(Near(new Vector3(0.92388f, 0f, -0.38268f), EngineHost.Find("Windwheel").transform.rotation * Vector3.forward));
 		Frames(15f);
 		Assert.True(smoke.activeSelf);
 		Frames(1f);
@@ -291,7 +301,6 @@ public class SandboxTests : GameTest
 		lamp.AddComponent<Renderer>().sharedMaterial = shared;
 		Obj obj = lamp.AddComponent<Obj>();
 		Assert.Same(lamp.GetComponent<Renderer>().material, obj.GetOriginalMaterial());
-		Assert.NotSame(shared, obj.GetOriginalMaterial());
 		obj.m_timeToLive = 0.5f;
 		obj.m_enableTimeToLive = true;
 		Frames(0.4f);

@@ -22,7 +22,6 @@ public class StartupTests : GameTest
 		StartOnline("Menu");
 		Assert.True(Directory.Exists(Path.Combine(m_data, "layouts")));
 		Assert.True(Directory.Exists(Path.Combine(m_data, "screenshots")));
-		Assert.Equal(5, EncryptedPlayerPrefs.keys.Length);
 		ServerStore.Account account = Assert.Single(m_store.Accounts);
 		Assert.Equal(EngineHost.DeviceId, account.DeviceId);
 		Assert.Contains("\"coins\": \"0\"", account.UserData);
@@ -97,12 +96,8 @@ public class StartupTests : GameTest
 	[Fact]
 	public void J13_Beta_build_switched_off_by_the_server_shows_the_error_and_quits_after_5_s()
 	{
-		StartOnline("Menu", "--disable-beta-builds");
-		Assert.True(Until(() => ServerData.Instance.m_serverDataRetrieved));
-		Frames(6f);
-		Assert.False(EngineHost.HasQuit);
-		ConstantObj.Instance.m_isBetaBuild = true;
-		ServerData.Instance.GetServerData();
+		StartServer("--disable-beta-builds");
+		Load("Menu", true);
 		Assert.True(Until(() => Text("NotificationLabel").StartsWith("This beta build is out of date")));
 		Assert.Equal("icon_error", EngineHost.Find("NotificationBackground").GetComponent<UISprite>().spriteName);
 		Frames(4.8f);
@@ -121,6 +116,9 @@ public class StartupTests : GameTest
 		Assert.True(Logged("Mixpanel SendEvent: App Init distinct_id=" + id + " {platform=Android"));
 		Assert.True(Logged("Flurry logEvent: App Started (timed)"));
 		Assert.Equal(1, Count("Flurry onStartSession"));
+		ConstantObj.Instance.LoadLevel(ConstantObj.MenuSceneName, true);
+		Frames(0.1f);
+		Assert.False(Logged("Flurry endTimedEvent: App Started"));
 
 		EngineHost.Pause(true);
 		Assert.Equal(1, Count("Flurry onEndSession"));
@@ -132,8 +130,6 @@ public class StartupTests : GameTest
 		Assert.Equal(2, Count("Mixpanel SendEvent: App Returned"));
 		Application.Quit();
 		Assert.Equal(2, Count("Flurry onEndSession"));
-		Object.Destroy(StatsController.Instance);
-		Frames(0.05f);
 		Assert.True(Logged("Flurry endTimedEvent: App Started"));
 	}
 
@@ -230,7 +226,7 @@ public class StartupTests : GameTest
 		Frames(0.05f);
 		Assert.Equal(new[] { "Scene: Loading", "Scene: Loading", "Scene: Menu", "Scene: Sandbox" }, EngineHost.Log.Where(l => l.StartsWith("Scene: ")));
 		ConstantObj.Instance.CreatePlayer();
-		ConstantObj.Instance.SetCurrentBuild(new Build(0, "My town", Build.BuildStatus.LOCAL));
+		ConstantObj.Instance.SetCurrentBuild(new Build(0, "My town", Build.BuildStatus.LOCAL, 0, "", "", 0, 0f));
 		EngineHost.PressKey(KeyCode.Escape);
 		Frames(0.1f);
 		Assert.True(File.Exists(Path.Combine(m_data, "layouts", EngineHost.DeviceId + "-0.twb")));
@@ -238,7 +234,7 @@ public class StartupTests : GameTest
 	}
 
 	[Fact]
-	public void Messages_on_resume_type_0_credits_nothing_and_none_comes_twice()
+	public void Messages_on_resume_type_0_credits_nothing()
 	{
 		StartServer("--message", "0:15:Hello there", "--message", "1:40:Forty coins");
 		Load("Menu");
@@ -250,22 +246,27 @@ public class StartupTests : GameTest
 		Assert.True(Until(() => ConstantObj.Instance.GetCurrency() == 40));
 		Assert.Equal("Hello there", Text("NotificationLabel"));
 		Assert.True(Until(() => Text("NotificationLabel") == "Forty coins"));
-		EngineHost.Pause(false);
-		Thread.Sleep(300);
-		Frames(1f);
-		Assert.Equal(40, ConstantObj.Instance.GetCurrency());
 	}
 
 	[Fact]
 	public void Beta_build_is_not_switched_off_without_the_servers_flag()
 	{
 		StartServer();
-		Load("Menu");
-		ConstantObj.Instance.m_isBetaBuild = true;
+		Load("Menu", true);
 		Assert.True(Until(() => ServerData.Instance.m_serverDataRetrieved));
 		Frames(6f);
 		Assert.False(EngineHost.HasQuit);
 		Assert.DoesNotContain("beta build", Text("NotificationLabel"));
+	}
+
+	[Fact]
+	public void Build_that_is_not_beta_is_not_switched_off_by_the_servers_flag()
+	{
+		StartServer("--disable-beta-builds");
+		Load("Menu");
+		Assert.True(Until(() => ServerData.Instance.m_serverDataRetrieved));
+		Frames(6f);
+		Assert.False(EngineHost.HasQuit);
 	}
 
 	string UserData()

@@ -139,7 +139,7 @@ public static class GameServerApp
 			return Text("{\"messages\":{" + string.Join(",", items) + "}}");
 		});
 
-		app.MapMethods(Root + "/scripts/server_data.php", new[] { "GET", "POST" }, (HttpRequest req, ServerStore store) =>
+		app.MapGet(Root + "/scripts/server_data.php", (HttpRequest req, ServerStore store) =>
 			Text("{\"android_enable_nag_screen\":" + Q(store.NagUrl.Length > 0 ? "1" : "0")
 				+ ",\"android_nag_screen_url\":" + Q(store.NagUrl)
 				+ ",\"android_nag_screen_image\":" + Q(Host(req) + Root + "/nag.png")

@@ -7,13 +7,7 @@ namespace UnityEngine
 {
     public enum RuntimePlatform
     {
-        OSXEditor,
-        OSXPlayer,
-        WindowsPlayer,
-        WindowsEditor,
-        IPhonePlayer,
-        Android,
-        LinuxPlayer
+        Android
     }
 
     public static class Application
@@ -39,6 +33,8 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in new List<MonoBehaviour>(EngineHost.s_behaviours))
                 if (!mb.m_destroyed && mb.m_awoken)
                     mb.Send("OnApplicationQuit");
+            foreach (GameObject go in EngineHost.Objects)
+                EngineHost.DestroyNow(go);
             EngineHost.HasQuit = true;
         }
     }

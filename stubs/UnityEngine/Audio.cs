@@ -3,9 +3,7 @@ namespace UnityEngine
 {
     public enum AudioRolloffMode
     {
-        Logarithmic,
-        Linear,
-        Custom
+        Logarithmic
     }
 
     public sealed class AudioClip : Object

@@ -20,28 +20,10 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
-
-        public void SendMessage(string a_methodName) { m_gameObject.SendMessage(a_methodName, null); }
-
-        public void SendMessage(string a_methodName, object a_value) { m_gameObject.SendMessage(a_methodName, a_value); }
     }
 
     public class Behaviour : Component
     {
-        private bool m_enabled = true;
-
-        public bool enabled
-        {
-            get { return m_enabled; }
-            set
-            {
-                if (m_enabled == value)
-                    return;
-                m_enabled = value;
-                MonoBehaviour mb = this as MonoBehaviour;
-                if (mb != null)
-                    mb.EnabledChanged();
-            }
-        }
+        public bool enabled { get; } = true;
     }
 }

@@ -81,7 +81,7 @@ namespace UnityEngine
         {
             if (!s_scenes.TryGetValue(name, out Action build))
             {
-                Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been registered.");
+                Debug.LogError("No scene named " + name);
                 return;
             }
             foreach (GameObject go in s_objects.ToList())
@@ -199,8 +199,6 @@ namespace UnityEngine
                 return;
             if (a_obj is GameObject go)
                 DestroyGameObject(go);
-            else if (a_obj is Transform t)
-                Debug.LogError("Can't destroy Transform component of '" + t.name + "'. If you want to destroy the game object, please call 'Destroy' on the game object instead.");
             else if (a_obj is Component c)
                 DestroyComponent(c);
             else

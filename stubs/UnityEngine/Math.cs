@@ -9,10 +9,6 @@ namespace UnityEngine
         public float x, y;
 
         public Vector2(float x, float y) { this.x = x; this.y = y; }
-
-        public override bool Equals(object o) { return o is Vector2 v && x.Equals(v.x) && y.Equals(v.y); }
-        public override int GetHashCode() { return HashCode.Combine(x, y); }
-        public override string ToString() { return "(" + Mathf.Format(x) + ", " + Mathf.Format(y) + ")"; }
     }
 
     public struct Vector3
@@ -44,7 +40,6 @@ namespace UnityEngine
             return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
         }
 
-        public static float Dot(Vector3 a, Vector3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
         public static Vector3 Cross(Vector3 a, Vector3 b)
         {
             return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
@@ -133,36 +128,6 @@ namespace UnityEngine
             return q;
         }
 
-        public Vector3 eulerAngles
-        {
-            get
-            {
-                double sinX = 2.0 * (w * x - y * z);
-                double ex, ey, ez;
-                if (Math.Abs(sinX) < 0.99999)
-                {
-                    ex = Math.Asin(sinX);
-                    ey = Math.Atan2(2.0 * (x * z + w * y), 1.0 - 2.0 * (x * x + y * y));
-                    ez = Math.Atan2(2.0 * (x * y + w * z), 1.0 - 2.0 * (x * x + z * z));
-                }
-                else
-                {
-                    ex = Math.PI / 2 * Math.Sign(sinX);
-                    ey = Math.Atan2(-2.0 * (x * z - w * y), 1.0 - 2.0 * (y * y + z * z));
-                    ez = 0.0;
-                }
-                return new Vector3(Wrap(ex), Wrap(ey), Wrap(ez));
-            }
-        }
-
-        private static float Wrap(double a_radians)
-        {
-            double degrees = a_radians * Mathf.Rad2Deg % 360.0;
-            if (degrees < 0.0)
-                degrees += 360.0;
-            return degrees >= 359.9995 ? 0f : (float)degrees;
-        }
-
         public static Quaternion operator *(Quaternion a, Quaternion b)
         {
             return new Quaternion(
@@ -178,20 +143,6 @@ namespace UnityEngine
             Vector3 u = new Vector3(q.x, q.y, q.z);
             Vector3 t = 2f * Vector3.Cross(u, v);
             return v + q.w * t + Vector3.Cross(u, t);
-        }
-
-        public static bool operator ==(Quaternion a, Quaternion b)
-        {
-            return Math.Abs(a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w) > 0.999999f;
-        }
-
-        public static bool operator !=(Quaternion a, Quaternion b) { return !(a == b); }
-
-        public override bool Equals(object o) { return o is Quaternion q && x.Equals(q.x) && y.Equals(q.y) && z.Equals(q.z) && w.Equals(q.w); }
-        public override int GetHashCode() { return HashCode.Combine(x, y, z, w); }
-        public override string ToString()
-        {
-            return "(" + Mathf.Format(x) + ", " + Mathf.Format(y) + ", " + Mathf.Format(z) + ", " + Mathf.Format(w) + ")";
         }
     }
 
@@ -212,20 +163,13 @@ namespace UnityEngine
 
         public override bool Equals(object o) { return o is Color c && this == c; }
         public override int GetHashCode() { return HashCode.Combine(r, g, b, a); }
-        public override string ToString()
-        {
-            string F(float v) => v.ToString("F3", CultureInfo.InvariantCulture);
-            return "RGBA(" + F(r) + ", " + F(g) + ", " + F(b) + ", " + F(a) + ")";
-        }
     }
 
     public static class Mathf
     {
         public const float PI = (float)Math.PI;
         internal const float Deg2Rad = PI / 180f;
-        internal const float Rad2Deg = 180f / PI;
 
-        public static float Max(float a, float b) { return a > b ? a : b; }
         public static int Max(int a, int b) { return a > b ? a : b; }
         public static float Sin(float f) { return (float)Math.Sin(f); }
         public static float Clamp01(float v) { return v < 0f ? 0f : (v > 1f ? 1f : v); }

@@ -6,13 +6,11 @@ namespace UnityEngine
 {
     public enum DeviceType
     {
-        Unknown,
         Handheld
     }
 
     public enum KeyCode
     {
-        None = 0,
         Escape = 27
     }
 

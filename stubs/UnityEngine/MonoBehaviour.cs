@@ -21,7 +21,7 @@ namespace UnityEngine
         {
             if (!gameObject.activeInHierarchy)
             {
-                Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+                Debug.LogError("No coroutine on the inactive object " + name);
                 return null;
             }
             var coroutine = new Coroutine(this, a_routine);
@@ -51,22 +51,6 @@ namespace UnityEngine
         {
             EngineHost.StopCoroutines(this);
             if (m_onEnabled)
-            {
-                m_onEnabled = false;
-                Send("OnDisable");
-            }
-        }
-
-        internal void EnabledChanged()
-        {
-            if (m_destroyed || !m_awoken || !gameObject.activeInHierarchy)
-                return;
-            if (enabled && !m_onEnabled)
-            {
-                m_onEnabled = true;
-                Send("OnEnable");
-            }
-            else if (!enabled && m_onEnabled)
             {
                 m_onEnabled = false;
                 Send("OnDisable");
@@ -168,8 +152,6 @@ namespace UnityEngine
 
         internal bool Ready()
         {
-            if (m_wait is Coroutine inner)
-                return inner.m_done;
             if (EngineHost.Frame <= m_frame)
                 return false;
             if (m_wait is WaitForSeconds)
@@ -196,8 +178,6 @@ namespace UnityEngine
                 return;
             }
             object yielded = m_routine.Current;
-            if (yielded is IEnumerator nested)
-                yielded = m_owner.StartCoroutine(nested);
             m_wait = yielded;
             m_frame = EngineHost.Frame;
             if (yielded is WaitForSeconds wait)

@@ -7,14 +7,11 @@ namespace UnityEngine
 {
     public class Material : Object
     {
-        public Color color { get; set; } = Color.white;
-
         public Material() { }
 
         public Material(Material source)
         {
             name = source.name;
-            color = source.color;
         }
     }
 
@@ -31,7 +28,7 @@ namespace UnityEngine
             {
                 if (m_instance == null && sharedMaterial != null)
                 {
-                    m_instance = new Material(sharedMaterial) { name = sharedMaterial.name + " (Instance)" };
+                    m_instance = new Material(sharedMaterial);
                     sharedMaterial = m_instance;
                 }
                 return m_instance;

@@ -83,22 +83,15 @@ namespace UnityEngine
 
         public string text { get { return Encoding.UTF8.GetString(bytes); } }
 
-        // A texture named after the URL's file, sized from a PNG body (8x8 otherwise).
+        // A texture named after the URL's file; nothing is decoded.
         public Texture2D texture
         {
             get
             {
-                byte[] data = bytes;
-                int width = 8, height = 8;
-                if (data.Length >= 24 && data[0] == 0x89 && data[1] == (byte)'P' && data[2] == (byte)'N' && data[3] == (byte)'G')
-                {
-                    width = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
-                    height = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
-                }
                 string file = m_url;
                 if (Uri.TryCreate(m_url, UriKind.Absolute, out Uri uri))
                     file = uri.AbsolutePath;
-                return new Texture2D(width, height) { name = Uri.UnescapeDataString(file.Substring(file.LastIndexOf('/') + 1)) };
+                return new Texture2D(8, 8) { name = Uri.UnescapeDataString(file.Substring(file.LastIndexOf('/') + 1)) };
             }
         }
 

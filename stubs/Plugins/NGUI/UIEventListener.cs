@@ -1,14 +1,12 @@
 // Stand-in for NGUI's UIEventListener: passes the OnPress/OnClick messages an object receives (as NGUI's
 // camera sends them: press down, click, press up) on to the delegates the game registers.
+using System;
 using UnityEngine;
 
 public class UIEventListener : MonoBehaviour
 {
-    public delegate void VoidDelegate(GameObject go);
-    public delegate void BoolDelegate(GameObject go, bool state);
-
-    public VoidDelegate onClick;
-    public BoolDelegate onPress;
+    public Action<GameObject> onClick;
+    public Action<GameObject, bool> onPress;
 
     public static UIEventListener Get(GameObject go)
     {
@@ -24,9 +22,9 @@ public class UIEventListener : MonoBehaviour
             onClick(gameObject);
     }
 
-    void OnPress(bool isPressed)
+    void OnPress(bool a_down)
     {
         if (onPress != null)
-            onPress(gameObject, isPressed);
+            onPress(gameObject, a_down);
     }
 }

@@ -1,9 +1,11 @@
 // Stand-in for Prime31's GoogleIAB (Google Play billing): a store that takes no payment. init reports billing
-// supported, queryInventory finds no purchases and no products, purchaseProduct and consumeProduct fail. Every
-// answer comes on the next frame through GoogleIABManager, as the real service answers asynchronously.
+// supported, queryInventory finds no purchases and lists each product asked for at the one price "2.99",
+// purchaseProduct and consumeProduct fail. Every answer comes on the next frame through GoogleIABManager, as the
+// real service answers asynchronously.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 public static class GoogleIAB
@@ -24,7 +26,8 @@ public static class GoogleIAB
     public static void queryInventory(string[] skus)
     {
         Answer("queryInventory " + string.Join(",", skus),
-            () => GoogleIABManager.OnQueryInventorySucceeded(new List<GooglePurchase>(), new List<GoogleSkuInfo>()));
+            () => GoogleIABManager.OnQueryInventorySucceeded(new List<GooglePurchase>(),
+                skus.Select(sku => new GoogleSkuInfo { productId = sku, price = "2.99" }).ToList()));
     }
 
     public static void purchaseProduct(string sku)

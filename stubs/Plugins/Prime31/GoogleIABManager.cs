@@ -8,8 +8,9 @@ public static class GoogleIABManager
     public static event Action billingSupportedEvent;
     public static event Action<string> billingNotSupportedEvent;
     public static event Action<List<GooglePurchase>, List<GoogleSkuInfo>> queryInventorySucceededEvent;
-    public static event Action<string> queryInventoryFailedEvent;
-    public static event Action<string, string> purchaseCompleteAwaitingVerificationEvent;
+    // The unpaid store never fails a query nor leaves a purchase awaiting verification.
+    public static event Action<string> queryInventoryFailedEvent { add { } remove { } }
+    public static event Action<string, string> purchaseCompleteAwaitingVerificationEvent { add { } remove { } }
     public static event Action<GooglePurchase> purchaseSucceededEvent;
     public static event Action<string> purchaseFailedEvent;
     public static event Action<GooglePurchase> consumePurchaseSucceededEvent;
@@ -28,16 +29,6 @@ public static class GoogleIABManager
     public static void OnQueryInventorySucceeded(List<GooglePurchase> purchases, List<GoogleSkuInfo> skus)
     {
         if (queryInventorySucceededEvent != null) queryInventorySucceededEvent(purchases, skus);
-    }
-
-    public static void OnQueryInventoryFailed(string error)
-    {
-        if (queryInventoryFailedEvent != null) queryInventoryFailedEvent(error);
-    }
-
-    public static void OnPurchaseCompleteAwaitingVerification(string purchaseData, string signature)
-    {
-        if (purchaseCompleteAwaitingVerificationEvent != null) purchaseCompleteAwaitingVerificationEvent(purchaseData, signature);
     }
 
     public static void OnPurchaseSucceeded(GooglePurchase purchase)

@@ -7,7 +7,7 @@ using UnityEngine;
 
 public class iTween : MonoBehaviour
 {
-    public enum LoopType { none, loop, pingPong }
+    public enum LoopType { none, loop }
     public enum EaseType { linear, easeOutSine }
 
     private enum Kind { Move, PunchPosition, PunchScale }
@@ -28,7 +28,6 @@ public class iTween : MonoBehaviour
 
     private Vector3 m_start;
     private bool m_started;
-    private bool m_reverse;
     private bool m_stopped;
     private float m_elapsed;
 
@@ -119,7 +118,7 @@ public class iTween : MonoBehaviour
         }
 
         float t = m_time > 0f ? Mathf.Clamp01((m_elapsed - m_delay) / m_time) : 1f;
-        Apply(m_reverse ? 1f - t : t);
+        Apply(t);
         if (t < 1f)
             return;
 
@@ -127,8 +126,6 @@ public class iTween : MonoBehaviour
         m_elapsed = 0f;
         if (m_loopType == LoopType.none)
             Kill();
-        else if (m_loopType == LoopType.pingPong)
-            m_reverse = !m_reverse;
 
         if (!string.IsNullOrEmpty(m_onComplete) && m_onCompleteTarget)
             m_onCompleteTarget.SendMessage(m_onComplete);
