@@ -103,6 +103,7 @@ public class PurchaseTests : GameTest
 		Load("Menu");
 		N.Show("First", Notification.NotificationStatus.SUCCESS);
 		N.Show("Queued", Notification.NotificationStatus.SUCCESS);
+		Frames(1.1f);
 		Assert.True(Until(() => BannerAt(500f)));
 		N.Show("Direct", Notification.NotificationStatus.SUCCESS);
 		Assert.True(Until(() => Text("NotificationLabel") == "Queued"));
