@@ -157,12 +157,6 @@ namespace UnityEngine
         public static Color blue { get { return new Color(0f, 0f, 1f); } }
         public static Color white { get { return new Color(1f, 1f, 1f); } }
         public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f); } }
-
-        public static bool operator ==(Color x, Color y) { return x.r == y.r && x.g == y.g && x.b == y.b && x.a == y.a; }
-        public static bool operator !=(Color x, Color y) { return !(x == y); }
-
-        public override bool Equals(object o) { return o is Color c && this == c; }
-        public override int GetHashCode() { return HashCode.Combine(r, g, b, a); }
     }
 
     public static class Mathf
