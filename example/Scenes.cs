@@ -82,6 +82,7 @@ public static class Scenes
 
 		Activate(Add<PurchaseController>("PurchaseController"));
 		Activate(Add<ServerData>("ServerData"));
+		Activate(Add<ScreenshotUtils>("ScreenshotUtils"));
 	}
 
 	static void BuildSplash()
@@ -218,9 +219,9 @@ public static class Scenes
 		for (int i = 0; i < 4; i++)
 		{
 			CurvySplineSegment segment = Add<CurvySplineSegment>("Segment" + i, spline.gameObject);
-			segment.transform.localPosition = new Vector3(10f * i, 0f, 0f);
 			SplineControlPoint point = Add<SplineControlPoint>("ControlPoint" + i, segment.gameObject);
 			point.m_sprite = New("ControlPointSprite" + i, point.gameObject);
+			segment.transform.localPosition = new Vector3(10f * i, 0f, 0f);
 			Activate(point);
 			Activate(segment);
 		}
@@ -237,7 +238,6 @@ public static class Scenes
 		WorldCamera worldCamera = Add<WorldCamera>("WorldCamera");
 		worldCamera.gameObject.AddComponent<Camera>();
 		Activate(worldCamera);
-		Activate(Add<ScreenshotUtils>("ScreenshotUtils"));
 
 		BuildNotification();
 

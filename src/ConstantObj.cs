@@ -1192,7 +1192,7 @@ public class ConstantObj : MonoBehaviour
 
 	public void RestartCurrentBuild()
 	{
-		DeleteCurrentBuildSaveFile(!m_currentBuild.IsLocal());
+		DeleteCurrentBuildSaveFile(m_currentBuild != null && !m_currentBuild.IsLocal());
 		
 		LoadCurrentBuild(true, true);	
 	}

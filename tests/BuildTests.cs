@@ -187,6 +187,7 @@ public class BuildTests : GameTest
 		C.CacheOnlineLayoutInfoLocally();
 		Assert.True(C.CheckBuildSaveExists(online));
 		Assert.True(File.Exists(localShot) && File.Exists(LayoutsDir + "42.llc") && File.Exists(ShotsDir + "42.png"));
+		Load("Menu");
 
 		C.DeleteBuild(local);
 		Assert.False(C.CheckBuildSaveExists(local) || File.Exists(localShot));

@@ -366,6 +366,7 @@ public class SandboxTests : GameTest
 		{
 			Assert.Same(Get("ControlPoint" + i).GetComponent<SplineControlPoint>(), Get("Segment" + i).GetComponent<CurvySplineSegment>().m_splineControlPoint);
 			Assert.True(Get("ControlPointSprite" + i).activeInHierarchy);
+			Assert.True(Get("ControlPoint" + i).transform.position == Get("Segment" + i).transform.position);
 		}
 	}
 
