@@ -1466,6 +1466,7 @@ public class ConstantObj : MonoBehaviour
 			}
 			
 			m_transitioningCheckingAccountExists = false;
+			m_checkingIfAccountExits = false;
 			
 		} else {
 			

@@ -25,6 +25,12 @@ public class ObjPunchPosition : Obj
             m_originalPos = transform.position;
     }
 
+    private void OnDisable()
+    {
+        // Disabling stops a pending punch coroutine, so a later EnablePunch may start a new one.
+        m_processing = false;
+    }
+
     void Start()
     {
         // Start runs after OnEnable, so this overwrites the position recorded there with the one
@@ -40,7 +46,8 @@ public class ObjPunchPosition : Obj
         if (!m_processing)
         {
             // Guards against starting a second coroutine while the start delay is pending. The
-            // flag clears right after the tween is issued, so later calls start a new punch.
+            // flag clears once the tween is issued or the punch is stopped, so later calls start a
+            // new punch.
             m_processing = true;
             StartCoroutine(ProcessEnablePunch());
         }
@@ -59,6 +66,8 @@ public class ObjPunchPosition : Obj
 
     public void DisablePunch()
     {
+        StopAllCoroutines();
+        m_processing = false;
         iTween.Stop(gameObject);
     }
 

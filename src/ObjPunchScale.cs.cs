@@ -13,6 +13,12 @@ public class ObjPunchScale : Obj
 
     private bool m_processing = false;
 
+    private void OnDisable()
+    {
+        // Disabling stops a pending punch coroutine, so a later EnablePunch may start a new one.
+        m_processing = false;
+    }
+
     void Start()
     {
         if (m_enableOnStart)
@@ -42,6 +48,8 @@ public class ObjPunchScale : Obj
 
     public void DisablePunch()
     {
+        StopAllCoroutines();
+        m_processing = false;
         iTween.Stop(gameObject);
     }
 

@@ -323,7 +323,8 @@ public class SoundManager : MonoBehaviour
 		m_backgroundMusicSource.volume = m_musicVolume;
 
 		
-		// Volume is reapplied on every call. A clip equal to the current one changes nothing else.
+		// Volume is reapplied on every call. A clip equal to the current one is played again only
+		// when it was stopped.
 		if(clip != m_backgroundMusicSource.clip)
 		{
 			m_backgroundMusicSource.clip = clip;
@@ -332,6 +333,11 @@ public class SoundManager : MonoBehaviour
 				m_backgroundMusicSource.loop = a_loop;
 				m_backgroundMusicSource.Play();	
 			}
+		}
+		else if(!m_backgroundMusicSource.isPlaying)
+		{
+			m_backgroundMusicSource.loop = a_loop;
+			m_backgroundMusicSource.Play();
 		}
 	
 	}

@@ -112,7 +112,7 @@ public class SandboxTests : GameTest
 		sound.StopWeather();
 		Assert.False(weather.isPlaying);
 		Assert.True(engine.isPlaying);
-		// The same clip changes nothing but the volume.
+		// The same clip, while it plays, changes nothing but the volume.
 		music.volume = 1f;
 		sound.PlayBackgroundMusic(a, true);
 		Assert.False(music.loop);
@@ -123,6 +123,9 @@ public class SandboxTests : GameTest
 		Assert.Same(b, music.clip);
 		sound.StopBackgroundMusic();
 		Assert.False(music.isPlaying);
+		// A stopped clip plays again, with the loop flag it is given.
+		sound.PlayBackgroundMusic(b, false);
+		Assert.True(music.isPlaying && music.clip == b && !music.loop);
 	}
 
 	[Fact]
@@ -310,11 +313,16 @@ public class SandboxTests : GameTest
 	}
 
 	[Fact]
-	public void Punch_stops_on_DisablePunch_and_restores_its_start_position()
+	public void Punch_restarts_after_a_disable_stops_on_DisablePunch_and_restores_its_start_position()
 	{
 		Load("Sandbox");
 		ObjPunchPosition punch = EngineHost.Find("Windmill").GetComponent<ObjPunchPosition>();
 		ObjectPFX sparkle = Get("Sparkle").GetComponent<ObjectPFX>();
+		// Disabled during its start delay, then enabled: the punch can be started again.
+		Frames(0.5f);
+		punch.Disable();
+		punch.Enable();
+		punch.EnablePunch();
 		Frames(1.9f);
 		punch.DisablePunch();
 		Vector3 held = punch.transform.position;

@@ -134,7 +134,7 @@ public class StartupTests : GameTest
 	}
 
 	[Fact]
-	public void Account_is_not_loaded_offline_nor_on_a_server_error()
+	public void Account_is_not_loaded_offline_nor_on_a_server_error_and_a_later_InitUser_loads_it()
 	{
 		Load("Menu");
 		Assert.True(Until(() => Logged("Server data error")));
@@ -152,6 +152,9 @@ public class StartupTests : GameTest
 		Assert.True(ConstantObj.Instance.IsConnectedToInternet());
 		Assert.False(ConstantObj.Instance.IsAccountLoaded());
 		Assert.Empty(m_store.Accounts);
+		// Once the failed start has ended, InitUser against the server's own scripts loads it.
+		ConstantObj.Instance.m_appScripts = m_root + "townbuilder.example/scripts/";
+		Assert.True(Until(() => { ConstantObj.Instance.InitUser(); return ConstantObj.Instance.IsAccountLoaded(); }));
 	}
 
 	[Fact]

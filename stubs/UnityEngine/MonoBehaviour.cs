@@ -30,6 +30,8 @@ namespace UnityEngine
             return coroutine;
         }
 
+        public void StopAllCoroutines() { EngineHost.StopCoroutines(this); }
+
 
         internal void Send(string a_message) { Messages.Send(this, a_message); }
 
