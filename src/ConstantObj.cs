@@ -903,9 +903,9 @@ public class ConstantObj : MonoBehaviour
 	{
 		if(m_currentPlayer != null && GetBuildIndexCount(m_currentPlayer) <= 1 && m_isNew){
 			
-			return false;
+			return true;
 		}		
-		return true;
+		return false;
 	}
 	
 	/// <summary>
@@ -1555,7 +1555,7 @@ public class ConstantObj : MonoBehaviour
 			Dictionary<string, object> dataDict = new Dictionary<string, object>();
 
 			object rootObj;
-			if(dict.TryGetValue("account", out rootObj)){
+			if(dict != null && dict.TryGetValue("account", out rootObj)){
 				
 				dataObj = (List<System.Object>)((Dictionary<string, object>)rootObj)["data"];
 				if(dataObj.Count > 0){
@@ -1929,7 +1929,14 @@ public class ConstantObj : MonoBehaviour
 
 		if(Notification.Instance){
 			
-			Notification.Instance.Show ("Town upload successful", Notification.NotificationStatus.SUCCESS, -1.0f);	
+			if(www.error != null){
+				
+				Notification.Instance.Show ("Town upload failed", Notification.NotificationStatus.ERROR, -1.0f);
+				
+			} else {
+				
+				Notification.Instance.Show ("Town upload successful", Notification.NotificationStatus.SUCCESS, -1.0f);	
+			}
 		}
 	}	
 	
@@ -2056,7 +2063,14 @@ public class ConstantObj : MonoBehaviour
 
 		if(Notification.Instance){
 			
-			Notification.Instance.Show ("Town upload update successful", Notification.NotificationStatus.SUCCESS, -1.0f);	
+			if(www.error != null){
+				
+				Notification.Instance.Show ("Town upload update failed", Notification.NotificationStatus.ERROR, -1.0f);
+				
+			} else {
+				
+				Notification.Instance.Show ("Town upload update successful", Notification.NotificationStatus.SUCCESS, -1.0f);	
+			}
 		}
 	}
 
@@ -2511,6 +2525,10 @@ public class ConstantObj : MonoBehaviour
 		if(CheckCurrentBuildScreenshotExists(!m_buildToUpload.IsLocal())){
 
 			StartCoroutine(ProcessUploadLayoutImageFile(LocalFile, RemoteFile, a_layoutFilename, false, string.Empty, string.Empty));
+
+		} else {
+
+			UploadLayout(a_layoutFilename);
 		}
 	}
 	
@@ -2663,7 +2681,7 @@ public class ConstantObj : MonoBehaviour
 				List<System.Object> dataObj = new List<System.Object>();
 				
 				object rootObj;
-				if(dict.TryGetValue("messages", out rootObj)){
+				if(dict != null && dict.TryGetValue("messages", out rootObj)){
 					
 					Dictionary<string, object> messages = ((Dictionary<string, object>)rootObj);
 					
@@ -2820,7 +2838,7 @@ public class ConstantObj : MonoBehaviour
 		s += "\"registered\": \"" + registerTimestamp + "\",";
 		s += "\"last_updated\": \"" + lastUpdatedTimestamp + "\",";
 		s += "\"file_dir\": \"" + fileDir + "\",";
-		s += "\"name\": \"" + name + "\",";
+		s += "\"name\": \"" + name.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\",";
 		s += "\"version\": \"" + version + "\",";
 		s += "\"votes\": \"" + votes + "\"";
 		s += @"} ]";

@@ -19,7 +19,7 @@ public class SplineControlPoint : MonoBehaviour
 		}
 			
 		// This runs after the TRACK_MOVE check, so it wins and the sprite ends up hidden.
-		if(m_disableOnStart)
+		if(m_disableOnStart && m_sprite)
 		{
 			m_sprite.SetActive(false);
 		}

@@ -132,7 +132,8 @@ public class UINagScreen : PanelBase
 			ServerData.Instance.AndroidNagScreenViewed();
 		}
 		
-		// Blocks a second coroutine while one is waiting; cleared only after base.Show runs.
+		// Blocks a second coroutine while one is waiting; cleared after base.Show runs, or at once
+		// when there is no server data.
 		if (!m_transitioning) 
 		{	
 			m_transitioning = true;
@@ -152,6 +153,8 @@ public class UINagScreen : PanelBase
 		
 		if (!ServerData.Instance) 
 		{
+			m_transitioning = false;
+			Hide(true);
 			yield break;
 		}
 		

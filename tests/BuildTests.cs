@@ -72,7 +72,11 @@ public class BuildTests : GameTest
 		Load("Menu");
 		C.CreatePlayer();
 		Assert.Equal("Player " + C.GetUserID(), C.GetCurrentPlayer().GetName());
-		Build first = NewBuild("First Town"), second = NewBuild("Second Town");
+		Build first = NewBuild("First Town");
+		C.SetIsNew(true);
+		Assert.True(C.IsPlayerBrandNew());
+		Build second = NewBuild("Second Town");
+		Assert.False(C.IsPlayerBrandNew());
 		Assert.Equal(new[] { 0, 1 }, new[] { first.GetID(), second.GetID() });
 		Assert.Equal(2, C.GetBuildIndexCountOnCurrentPlayer());
 		Assert.Equal(C.GetUniqueID() + "-1.twb", C.GetCurrentBuildFilename());
@@ -217,6 +221,21 @@ public class BuildTests : GameTest
 		Assert.Equal(File.ReadAllBytes(LayoutsDir + C.GetCurrentBuildFilename()), File.ReadAllBytes(folder + ".twb"));
 		Assert.True(File.Exists(folder + ".png"));
 		Assert.Equal("Town upload successful", Text("NotificationLabel"));
+	}
+
+	[Fact]
+	public void Upload_without_a_screenshot_creates_the_layout_and_a_failed_upload_says_so()
+	{
+		Build build = SavedBuildInMenu("Bare Town");
+		foreach (string shot in Directory.GetFiles(ShotsDir))
+			File.Delete(shot);
+		C.UploadLayoutFile();
+		Assert.True(Uploaded(build));
+		Assert.False(File.Exists(m_store.LayoutFolder(build.GetOnlineID()) + "/" + build.GetOnlineID() + ".png"));
+
+		m_server.StopAsync().Wait();
+		C.UploadLayoutFile();
+		Assert.True(Until(() => Text("NotificationLabel") == "Town upload failed" && !MainMenu.Instance.m_uploadProgress.activeSelf));
 	}
 
 	[Fact]
