@@ -1927,16 +1927,13 @@ public class ConstantObj : MonoBehaviour
 			MainMenu.Instance.ShowUploadProgress(false);
 		}
 
-		if(Notification.Instance){
+		if(Notification.Instance && www.error != null){
 			
-			if(www.error != null){
-				
-				Notification.Instance.Show ("Town upload failed", Notification.NotificationStatus.ERROR, -1.0f);
-				
-			} else {
-				
-				Notification.Instance.Show ("Town upload successful", Notification.NotificationStatus.SUCCESS, -1.0f);	
-			}
+			Notification.Instance.Show ("Town upload failed", Notification.NotificationStatus.ERROR, -1.0f);
+			
+		} else if(Notification.Instance){
+			
+			Notification.Instance.Show ("Town upload successful", Notification.NotificationStatus.SUCCESS, -1.0f);	
 		}
 	}	
 	
@@ -2061,16 +2058,13 @@ public class ConstantObj : MonoBehaviour
 			MainMenu.Instance.ShowUploadProgress(false);
 		}
 
-		if(Notification.Instance){
+		if(Notification.Instance && www.error != null){
 			
-			if(www.error != null){
-				
-				Notification.Instance.Show ("Town upload update failed", Notification.NotificationStatus.ERROR, -1.0f);
-				
-			} else {
-				
-				Notification.Instance.Show ("Town upload update successful", Notification.NotificationStatus.SUCCESS, -1.0f);	
-			}
+			Notification.Instance.Show ("Town upload update failed", Notification.NotificationStatus.ERROR, -1.0f);
+			
+		} else if(Notification.Instance){
+			
+			Notification.Instance.Show ("Town upload update successful", Notification.NotificationStatus.SUCCESS, -1.0f);	
 		}
 	}
 
