@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System;
-using P31RestKit.Amazon;
 
 public class PurchaseController : MonoBehaviour
 {
