@@ -1061,9 +1061,7 @@ public class ConstantObj : MonoBehaviour
 	/// <returns><c>true</c> if the save file exists; otherwise, <c>false</c>.</returns>
 	public bool CheckCurrentBuildSaveExists(bool a_isOnline)
 	{
-		bool result = File.Exists(Application.persistentDataPath + "/" + m_buildFolder + "/" + GetCurrentBuildFilename(a_isOnline));
-				
-		return result;
+		return File.Exists(Application.persistentDataPath + "/" + m_buildFolder + "/" + GetCurrentBuildFilename(a_isOnline));
 	}
 
 	// Matches online build with online id
@@ -1089,9 +1087,7 @@ public class ConstantObj : MonoBehaviour
 
 	public bool CheckCurrentBuildScreenshotExists(bool a_isOnlineBuild = false)
 	{
-		bool result = File.Exists(Application.persistentDataPath + "/" + m_screenshotsFolder + "/" + GetCurrentBuildScreenshotFilename(a_isOnlineBuild));
-		
-		return result;
+		return File.Exists(Application.persistentDataPath + "/" + m_screenshotsFolder + "/" + GetCurrentBuildScreenshotFilename(a_isOnlineBuild));
 	}
 
 	private string GetCurrentBuildScreenshotFilename(bool a_isOnlineBuild = false)

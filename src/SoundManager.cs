@@ -83,8 +83,7 @@ public class SoundManager : MonoBehaviour
 		
 		//Preparing sound sources
 		GameObject sourceBg = new GameObject("BackgroundMusic");
-		AudioSource tmpSourceBg = sourceBg.AddComponent<AudioSource>();
-		m_backgroundMusicSource = tmpSourceBg;
+		m_backgroundMusicSource = sourceBg.AddComponent<AudioSource>();
 		
 		//To make sure this audio source is not paused along with the game
 		m_backgroundMusicSource.ignoreListenerPause = true;
@@ -98,8 +97,7 @@ public class SoundManager : MonoBehaviour
 		
 		
 		GameObject sourceVehicle = new GameObject("VehicleEngineSound");
-		AudioSource tmpSourceVehicle = sourceVehicle.AddComponent<AudioSource>();
-		m_vehicleEngineSource = tmpSourceVehicle;
+		m_vehicleEngineSource = sourceVehicle.AddComponent<AudioSource>();
 		
 		//To make sure this audio source is not paused along with the game
 		m_vehicleEngineSource.ignoreListenerPause = true;
@@ -112,8 +110,7 @@ public class SoundManager : MonoBehaviour
 		m_vehicleEngineSource.transform.parent = transform;
 		
 		GameObject sourceWeather = new GameObject("WeatherSourceSound");
-		AudioSource tmpSourceWeather = sourceWeather.AddComponent<AudioSource>();
-		m_weatherSource = tmpSourceWeather;
+		m_weatherSource = sourceWeather.AddComponent<AudioSource>();
 		
 		//To make sure this audio source is not paused along with the game
 		m_weatherSource.ignoreListenerPause = true;
@@ -381,7 +378,7 @@ public class SoundManager : MonoBehaviour
 		// recently used clips sit at the back. Random.Range excludes the int maximum. With 10
 		// clips the index is 0 to 4. With 1 clip, Max(1, 0) gives index 0. An empty list throws.
 		// This changes the caller's list.
-		AudioClip bumpSound = clips[Random.Range(0, Mathf.Max(1, (int)((float)clips.Count * 0.5f)))];
+		AudioClip bumpSound = clips[Random.Range(0, Mathf.Max(1, (int)(clips.Count * 0.5f)))];
 		clips.Remove(bumpSound);
 		clips.Add(bumpSound);
 		
