@@ -1228,13 +1228,13 @@ public class ConstantObj : MonoBehaviour
 		} else {
 
 			Dictionary<string, string> eventParameters = new Dictionary<string, string>();
-			bool loadedFromFile = true;
+			bool isOnlineBuild = true;
 			
 			// Set auto saving enabled
 			if(m_currentBuild.IsLocal()){
 				
 				SetAutoSaveOnStart(true);
-				loadedFromFile = false;
+				isOnlineBuild = false;
 				eventParameters.Add("Local Map Name", m_currentBuild.GetName());
 				
 			} else {
@@ -1249,7 +1249,7 @@ public class ConstantObj : MonoBehaviour
 			}
 
 			SetLoadFromFile(true);
-			m_loadFromFileIsOnlineBuild = loadedFromFile;
+			m_loadFromFileIsOnlineBuild = isOnlineBuild;
 			
 			LoadLevel(LoadingSceneName, true);		
 
@@ -2698,7 +2698,7 @@ public class ConstantObj : MonoBehaviour
 
 								switch(type){
 									
-									case 1:
+									case (int)Notification.NotificatoinType.CLAIM_VC:
 										
 										// Increase coins
 										AddCurrency(int.Parse(value));										
