@@ -114,7 +114,7 @@ public class PurchaseController : MonoBehaviour
     public int m_freeTrialShowObjectsAmount = 5;
     public int m_freeTrialUseObjectsAmount = 5;
 
-    private string[] m_currencySymbols = new string[] { "$", "$b", "$U", "Â¢", "Â£", "Â¥", "â‚±", "ï·¼", "â‚¤", "â‚\u00AD", "â‚¦", "â‚¨", "â‚©", "â‚®", "â‚¬", "à¸¿", "â‚¡", "áŸ›", "Ø‹", "â‚´", "â‚ª", "â‚«", "B/.", "Bs", "BZ$", "C$", "CHF", "Æ’", "Ft", "Gs", "J$", "KÄ\u008D", "KM", "kn", "kr", "L", "lei", "Ls", "Lt", "MT", "NT$", "P", "p.", "Q", "R", "R$", "RD$", "RM", "Rp", "S", "S/.", "TT$", "Z$", "zÅ‚", "Ð´ÐµÐ½", "Ð”Ð¸Ð½.", "Ð»Ð²", "Ð¼Ð°Ð½", "Ñ€ÑƒÐ±" };
+    private string[] m_currencySymbols = new string[] { "$", "$b", "$U", "¢", "£", "¥", "₱", "﷼", "₤", "₭", "₦", "₨", "₩", "₮", "€", "฿", "₡", "៛", "؋", "₴", "₪", "₫", "B/.", "Bs", "BZ$", "C$", "CHF", "ƒ", "Ft", "Gs", "J$", "Kč", "KM", "kn", "kr", "L", "lei", "Ls", "Lt", "MT", "NT$", "P", "p.", "Q", "R", "R$", "RD$", "RM", "Rp", "S", "S/.", "TT$", "Z$", "zł", "ден", "Дин.", "лв", "ман", "руб" };
 
     private bool m_transitioningProcessUpdateUserData = false;
 
