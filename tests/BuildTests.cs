@@ -67,7 +67,7 @@ public class BuildTests : GameTest
 	}
 
 	[Fact]
-	public void J5_players_and_builds_are_kept_in_the_prefs()
+	public void players_and_builds_are_kept_in_the_prefs()
 	{
 		Load("Menu");
 		C.CreatePlayer();
@@ -120,7 +120,7 @@ public class BuildTests : GameTest
 	}
 
 	[Fact]
-	public void J6_a_saved_build_loads_back_through_Loading_from_its_file()
+	public void a_saved_build_loads_back_through_Loading_from_its_file()
 	{
 		Load("Sandbox");
 		NewBuild("My Town");
@@ -206,7 +206,7 @@ public class BuildTests : GameTest
 	}
 
 	[Fact]
-	public void J8_UploadLayoutFile_creates_the_layout_online_and_keeps_its_id()
+	public void UploadLayoutFile_creates_the_layout_online_and_keeps_its_id()
 	{
 		Build build = SavedBuildInMenu("My Town");
 		C.UploadLayoutFile();
@@ -256,7 +256,7 @@ public class BuildTests : GameTest
 	}
 
 	[Fact]
-	public void J9_SearchLayoutOnline_lists_the_found_layouts_newest_first()
+	public void SearchLayoutOnline_lists_the_found_layouts_newest_first()
 	{
 		StartOnline("Menu");
 		ServerStore.Layout harbour = Online("Harbour Town"), farm = Online("Farm"), hill = Online("Hill Town");
@@ -267,7 +267,7 @@ public class BuildTests : GameTest
 	}
 
 	[Fact]
-	public void J6_a_town_found_online_is_fetched_from_the_server_and_played()
+	public void a_town_found_online_is_fetched_from_the_server_and_played()
 	{
 		Build build = SavedBuildInMenu("Sea View");
 		C.UploadLayoutFile();
@@ -281,7 +281,7 @@ public class BuildTests : GameTest
 	}
 
 	[Fact]
-	public void J10_VoteOnLayoutOnline_counts_the_vote_and_remembers_it()
+	public void VoteOnLayoutOnline_counts_the_vote_and_remembers_it()
 	{
 		StartOnline("Menu");
 		ServerStore.Layout lake = Online("Lake"), hill = Online("Hill"), farm = Online("Farm");
@@ -294,7 +294,7 @@ public class BuildTests : GameTest
 	}
 
 	[Fact]
-	public void J11_DeleteLayoutOnline_deletes_that_layout()
+	public void DeleteLayoutOnline_deletes_that_layout()
 	{
 		StartOnline("Menu");
 		ServerStore.Layout layout = Online("Old Town", C.GetUserID());
@@ -304,7 +304,7 @@ public class BuildTests : GameTest
 	}
 
 	[Fact]
-	public void J14_tutorial_flag_layout_cache_purge_and_helpers()
+	public void tutorial_flag_layout_cache_purge_and_helpers()
 	{
 		// A device id that begins with a digit, so local screenshot names do too.
 		EngineHost.DeviceId = "7" + EngineHost.DeviceId.Substring(1);

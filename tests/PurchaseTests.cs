@@ -44,7 +44,7 @@ public class PurchaseTests : GameTest
 	}
 
 	[Fact]
-	public void J15_Notification_slides_in_and_out_and_replays_the_queued_message()
+	public void Notification_slides_in_and_out_and_replays_the_queued_message()
 	{
 		Load("Menu");
 		N.Show("First", Notification.NotificationStatus.SUCCESS);
@@ -174,7 +174,7 @@ public class PurchaseTests : GameTest
 	}
 
 	[Fact]
-	public void J16_Nag_screen_shows_the_ad_and_use_opens_its_url()
+	public void Nag_screen_shows_the_ad_and_use_opens_its_url()
 	{
 		StartOnline("Menu", "--nag-url", "http://ads.example/town");
 		Assert.True(Until(() => ServerData.Instance.m_serverDataRetrieved));
@@ -231,7 +231,7 @@ public class PurchaseTests : GameTest
 	}
 
 	[Fact]
-	public void J19_Store_setup_takes_the_prices_and_a_purchase_for_money_ends_unpaid()
+	public void Store_setup_takes_the_prices_and_a_purchase_for_money_ends_unpaid()
 	{
 		Load("Menu");
 		Assert.True(Until(() => P.m_arePuchasesReady));
@@ -295,7 +295,7 @@ public class PurchaseTests : GameTest
 	}
 
 	[Fact]
-	public void J20_Coin_purchase_unlocks_the_pack_and_its_list_items()
+	public void Coin_purchase_unlocks_the_pack_and_its_list_items()
 	{
 		Load("Sandbox");
 		ConstantObj.Instance.SetCurrency(1000, false);

@@ -33,7 +33,7 @@ public class SandboxTests : GameTest
 	}
 
 	[Fact]
-	public void J17_Sound_plays_effects_loops_and_music_and_keeps_volumes()
+	public void Sound_plays_effects_loops_and_music_and_keeps_volumes()
 	{
 		Load("Menu");
 		SoundManager sound = SoundManager.Instance;
@@ -169,7 +169,7 @@ public class SandboxTests : GameTest
 	}
 
 	[Fact]
-	public void J21_Menu_tutorial_shows_phases_in_turn_then_is_removed()
+	public void Menu_tutorial_shows_phases_in_turn_then_is_removed()
 	{
 		Load("Menu");
 		Assert.Null(EngineHost.Find("MenuTutorialPhase0"));
@@ -203,7 +203,7 @@ public class SandboxTests : GameTest
 	}
 
 	[Fact]
-	public void J22_InGame_tutorial_acts_at_its_phases_and_completes()
+	public void InGame_tutorial_acts_at_its_phases_and_completes()
 	{
 		Load("Sandbox");
 		Frames(0.1f);
@@ -246,7 +246,7 @@ public class SandboxTests : GameTest
 	}
 
 	[Fact]
-	public void J23_SubMenu_slides_and_blocks_during_a_slide()
+	public void SubMenu_slides_and_blocks_during_a_slide()
 	{
 		Load("Sandbox");
 		UISubMenu coins = GameController.Instance.m_subMenuCoins;
@@ -266,7 +266,7 @@ public class SandboxTests : GameTest
 	}
 
 	[Fact]
-	public void J24_Map_objects_live_punch_and_turn()
+	public void Map_objects_live_punch_and_turn()
 	{
 		Load("Sandbox");
 		Transform windmill = EngineHost.Find("Windmill").transform, fountain = EngineHost.Find("Fountain").transform;
@@ -339,7 +339,7 @@ public class SandboxTests : GameTest
 	}
 
 	[Fact]
-	public void J25_Cameras_are_single_and_MapCamera_faces_its_target()
+	public void Cameras_are_single_and_MapCamera_faces_its_target()
 	{
 		Load("Sandbox");
 		MapCamera map = MapCamera.Instance;
@@ -366,7 +366,7 @@ public class SandboxTests : GameTest
 	}
 
 	[Fact]
-	public void J26_Control_points_register_and_show_their_sprite_in_TRACK_MOVE()
+	public void Control_points_register_and_show_their_sprite_in_TRACK_MOVE()
 	{
 		Load("Sandbox");
 		Frames(0.05f);

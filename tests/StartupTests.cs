@@ -7,7 +7,7 @@ using Xunit;
 public class StartupTests : GameTest
 {
 	[Fact]
-	public void J1_Splash_loads_the_next_scene_after_its_delay()
+	public void Splash_loads_the_next_scene_after_its_delay()
 	{
 		Load("Splash");
 		Frames(0.9f);
@@ -17,7 +17,7 @@ public class StartupTests : GameTest
 	}
 
 	[Fact]
-	public void J2_First_start_creates_the_folders_and_the_account_on_the_server()
+	public void First_start_creates_the_folders_and_the_account_on_the_server()
 	{
 		StartOnline("Menu");
 		Assert.True(Directory.Exists(Path.Combine(m_data, "layouts")));
@@ -29,7 +29,7 @@ public class StartupTests : GameTest
 	}
 
 	[Fact]
-	public void J3_User_data_reaches_the_server_and_PurchaseControllers_only_after_a_second()
+	public void User_data_reaches_the_server_and_PurchaseControllers_only_after_a_second()
 	{
 		StartOnline("Menu");
 		ConstantObj.Instance.AddCurrency(25);
@@ -48,7 +48,7 @@ public class StartupTests : GameTest
 	}
 
 	[Fact]
-	public void J4_Coins_add_and_spend_and_both_coin_labels_follow()
+	public void Coins_add_and_spend_and_both_coin_labels_follow()
 	{
 		Load("Menu");
 		ConstantObj constant = ConstantObj.Instance;
@@ -66,7 +66,7 @@ public class StartupTests : GameTest
 	}
 
 	[Fact]
-	public void J7_Through_Loading_to_Sandbox_and_back_to_Menu_then_quit_with_the_back_key()
+	public void Through_Loading_to_Sandbox_and_back_to_Menu_then_quit_with_the_back_key()
 	{
 		Load("Menu");
 		ConstantObj.Instance.LoadLevel(ConstantObj.GameSceneName);
@@ -83,7 +83,7 @@ public class StartupTests : GameTest
 	}
 
 	[Fact]
-	public void J12_Server_messages_are_shown_and_coin_gifts_credited()
+	public void Server_messages_are_shown_and_coin_gifts_credited()
 	{
 		StartServer("--message", "1:30:Thirty free coins");
 		Load("Menu");
@@ -94,7 +94,7 @@ public class StartupTests : GameTest
 	}
 
 	[Fact]
-	public void J13_Beta_build_switched_off_by_the_server_shows_the_error_and_quits_after_5_s()
+	public void Beta_build_switched_off_by_the_server_shows_the_error_and_quits_after_5_s()
 	{
 		StartServer("--disable-beta-builds");
 		Load("Menu", true);
@@ -107,7 +107,7 @@ public class StartupTests : GameTest
 	}
 
 	[Fact]
-	public void J18_Flurry_session_per_run_Mixpanel_init_once_the_account_and_server_data_are_there()
+	public void Flurry_session_per_run_Mixpanel_init_once_the_account_and_server_data_are_there()
 	{
 		StartOnline("Menu");
 		Assert.True(Until(() => Logged("Mixpanel SendEvent: App Init")));
