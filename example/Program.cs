@@ -11,8 +11,8 @@ public static class Host
 {
 	public static int Main(string[] a_args)
 	{
-		string server = "http://127.0.0.1:5080/townbuilder.example/";
-		string check = "http://127.0.0.1:5080/";
+		string server = Scenes.ServerRoot;
+		string check = Scenes.CheckURL;
 		string scene = ConstantObj.SplashSceneName;
 		string data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "townbuilder");
 		bool beta = false;
